@@ -36,7 +36,7 @@ namespace OdinsWeaponMemories
         private static string[] Report()
         {
             var lines = new List<string>();
-            lines.Add($"{"Odin's Weapon Memories"} {"0.1.1"}, enabled: {Plugin.Enabled.Value}, style: {Plugin.NameStyle.Value}");
+            lines.Add($"{Plugin.Name} {Plugin.Version}, enabled: {Plugin.Enabled.Value}, style: {Plugin.NameStyle.Value}");
 
             Player player = Player.m_localPlayer;
             // With no local player, only the version line comes back.

@@ -201,7 +201,7 @@ namespace OdinsWeaponMemories
             if (memory.NamerName != memory.MakerName && since != null)
                 sb.Append("\nNamed in the hands of <color=orange>").Append(memory.NamerName).Append("</color>");
 
-            if (Plugin.LaterBearers.Value == BearerTally.Show)
+            if (Plugin.LaterBearers.Value == LaterBearers.KeepNamersName)
             {
                 // Kills the weapon made after its naming, as the whole tally less the namer's
                 // share.

@@ -67,11 +67,11 @@ namespace OdinsWeaponMemories
             NameLock held = Hold(profile, tally, namers ? memory.NamerLock : memory.AllLock);
             if (namers) memory.NamerLock = held; else memory.AllLock = held;
 
-            // With LandWord set to Crafted, the crafted land replaces the held land here, even
+            // With LandWord set to CraftedBiome, the crafted land replaces the held land here, even
             // though the lock still tracks a land of its own.
             return Join(profile, memory.MakerName,
                 held.Prefix,
-                ElementOf(profile, Plugin.LandWord.Value == LandWord.Crafted ? crafted : held.Land),
+                ElementOf(profile, Plugin.LandWord.Value == LandWord.CraftedBiome ? crafted : held.Land),
                 Text(profile, held.Suffix));
         }
 
@@ -81,7 +81,7 @@ namespace OdinsWeaponMemories
         {
             // Returns null for any other LandWord setting, so NameOf then uses the held or freshly
             // ranked land.
-            if (Plugin.LandWord.Value != LandWord.Crafted) return null;
+            if (Plugin.LandWord.Value != LandWord.CraftedBiome) return null;
             if (memory.Land == null) memory.Land = "kept:" + LandOf(w, t);
             return memory.LandBiome;
         }
@@ -91,7 +91,7 @@ namespace OdinsWeaponMemories
         {
             // Unlike Hold, the suffix here is simply the first candidate yielded, so the order of
             // SuffixCandidates is the priority for names that are not held.
-            string land = Plugin.LandWord.Value == LandWord.Crafted ? craftedLand : LandOf(w, t);
+            string land = Plugin.LandWord.Value == LandWord.CraftedBiome ? craftedLand : LandOf(w, t);
             return Join(w, maker, PrefixOf(w, t, out _), ElementOf(w, land), Text(w, SuffixCandidates(w, t).FirstOrDefault()));
         }
 
@@ -111,10 +111,10 @@ namespace OdinsWeaponMemories
         /// something.</summary>
         internal static void KeepUp(ItemDrop.ItemData item, WeaponMemory memory)
         {
-            // Runs only for Stamped names under Sticky; the built names are thrown away, and only
+            // Runs only for Legend names under Sticky; the built names are thrown away, and only
             // the side effect on both locks matters. The two lines are independent, so their order
             // has no effect.
-            if (Plugin.NameStyle.Value != NameStyle.Stamped || !Sticky) return;
+            if (Plugin.NameStyle.Value != NameStyle.Legend || !Sticky) return;
             NameOf(item, memory, namers: false);
             NameOf(item, memory, namers: true);
         }
@@ -129,7 +129,7 @@ namespace OdinsWeaponMemories
             // An empty Namer tally short-circuits both paths below, so such a weapon never counts
             // as named, whatever its All tally holds.
             if (memory.Namer.IsEmpty) return false;
-            if (Plugin.NameStyle.Value == NameStyle.Stamped && Sticky)
+            if (Plugin.NameStyle.Value == NameStyle.Legend && Sticky)
                 return NamersName(item, memory) != null;
             // The maker is passed as an empty string because it only seeds the base word, which
             // cannot turn a null result into a name.
@@ -562,6 +562,10 @@ namespace OdinsWeaponMemories
             return hash;
         }
     }
+
+    /// <summary>What a suffix is earned by, in the order SuffixCandidates lists them; on equal tiers
+    /// Outranks lets the later kind win.</summary>
+    internal enum SuffixKind { Boss, Trade, Hunt, Foe, Feat }
 
     /// <summary>One suffix, as data rather than text. Parse accepts only Kind values
     /// this build defines.</summary>

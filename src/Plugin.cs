@@ -16,6 +16,12 @@ using UnityEngine;
 
 namespace OdinsWeaponMemories
 {
+    // The values of the Naming settings, as their descriptions give them.
+    internal enum NameStyle { Legend, Epithet }
+    internal enum LaterBearers { KeepNamersName, EvolveWithNewBearer }
+    internal enum NameChanges { Sticky, Live }
+    internal enum LandWord { CraftedBiome, MostKills }
+
     /// <summary>
     /// BepInEx reads the id, display name and version from these constants, and Awake reuses Guid
     /// as the Harmony instance id.

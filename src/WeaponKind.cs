@@ -9,6 +9,14 @@ using BepInEx.Configuration;
 
 namespace OdinsWeaponMemories
 {
+    // The kinds the mod tells apart, each with its own on/off setting; None is anything it does
+    // not track.
+    internal enum WeaponKind
+    {
+        None, Swords, Axes, Clubs, Spears, Polearms, Knives, Shields, Bows, Crossbows, ElementalMagic, BloodMagic, Pickaxes,
+        Unarmed, Torches, Other,
+    }
+
     // What the weapon is and what it's made of.
     internal struct WeaponProfile
     {
