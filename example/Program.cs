@@ -114,7 +114,7 @@ namespace OdinsWeaponMemories.Example
 
         private void Act(string action, string[] args, string line)
         {
-            ItemDrop.ItemData held = Player.GetCurrentBlocker();
+            ItemDrop.ItemData held = Player?.GetCurrentBlocker();
             switch (action)
             {
                 case "give": Hold(Add(args[0], crafted: false), args); break;

@@ -196,7 +196,7 @@ namespace OdinsWeaponMemories
             if (!legend) return;
             if (string.IsNullOrEmpty(memory.NamerName)) return;   // no namer on file
 
-            string since = Legend.NameFrom(WeaponProfile.Of(item), memory.MakerName, memory.Namer);
+            string since = Legend.NameFrom(WeaponProfile.Of(item), memory.MakerName, memory.Namer, memory.LandBiome);
             // Only shown when the namer differs from the maker and a name was given.
             if (memory.NamerName != memory.MakerName && since != null)
                 sb.Append("\nNamed in the hands of <color=orange>").Append(memory.NamerName).Append("</color>");
