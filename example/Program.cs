@@ -86,6 +86,8 @@ namespace OdinsWeaponMemories.Example
             _bench = main.AddComponent<InventoryGui>();
             _grid = main.AddComponent<InventoryGrid>();
             _tooltip = main.AddComponent<UITooltip>();
+            // A new world: the first player takes nothing over from a player of an earlier one.
+            Player.m_localPlayer = null;
             Switch("Astrid");
         }
 
@@ -192,16 +194,21 @@ namespace OdinsWeaponMemories.Example
             return Player.GetInventory().GetAllItems().First(i => !before.Contains(i));
         }
 
-        /// <summary>Bows and shields go to the left hand, the rest to the right, unless "left" is asked.</summary>
+        /// <summary>Bows and shields go to the left hand, the rest to the right, unless "left" is asked; a
+        /// two-handed item frees the other hand.</summary>
         private void Hold(ItemDrop.ItemData item, string[] args)
         {
             var type = item.m_shared.m_itemType;
             bool left = args.Contains("left") || type == ItemDrop.ItemData.ItemType.Bow || type == ItemDrop.ItemData.ItemType.Shield;
-            if (left) Player.m_leftItem = item; else Player.m_rightItem = item;
-            if (Player.m_rightItem == item && Player.m_leftItem == item) Player.m_leftItem = null;
-            if (left && Player.m_rightItem == item) Player.m_rightItem = null;
+            ItemDrop.ItemData other = left ? Player.m_rightItem : Player.m_leftItem;
+            if (other == item || TwoHanded(item) || TwoHanded(other)) other = null;
+            Player.m_leftItem = left ? item : other;
+            Player.m_rightItem = left ? other : item;
             Console.WriteLine($"You hold the {Localization.instance.Localize(item.m_shared.m_name)} (quality {item.m_quality}) in your {(left ? "left" : "right")} hand.");
         }
+
+        private static bool TwoHanded(ItemDrop.ItemData item) =>
+            item != null && (item.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Bow || item.m_shared.m_itemType == ItemDrop.ItemData.ItemType.TwoHandedWeapon);
 
         /// <summary>The living creature of that kind, or a new one made with the line's options.</summary>
         private Character Find(string[] args)
