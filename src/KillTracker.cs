@@ -74,9 +74,12 @@ namespace OdinsWeaponMemories
             if (item == null || !Plugin.Enabled.Value || !WeaponMemory.CanRemember(item)) return null;
 
             // A found weapon has no maker on file: its first bearer is engraved instead.
-            if (string.IsNullOrEmpty(WeaponMemory.Read(item)?.MakerName))
-                WeaponMemory.StampMaker(item, bearer.GetPlayerID(), bearer.GetPlayerName());
             WeaponMemory memory = WeaponMemory.Read(item);
+            if (string.IsNullOrEmpty(memory?.MakerName))
+            {
+                WeaponMemory.StampMaker(item, bearer.GetPlayerID(), bearer.GetPlayerName());
+                memory = WeaponMemory.Read(item);
+            }
             string before = Names.Announced(item, memory);
 
             // The name passes to a later bearer until the weapon has earned one in its namer's hands.
