@@ -103,7 +103,7 @@ namespace OdinsWeaponMemories.Example
                 {
                     Act(words[0].ToLowerInvariant(), words.Skip(1).ToArray(), line.Trim());
                 }
-                catch (Exception e) when (e is KeyNotFoundException || e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
+                catch (Exception e) when (e is KeyNotFoundException || e is FormatException || e is IndexOutOfRangeException || e is ArgumentException || e is InvalidOperationException)
                 {
                     Console.WriteLine("Can't do that: " + e.Message + " (type help)");
                 }
@@ -133,7 +133,7 @@ namespace OdinsWeaponMemories.Example
                 case "attack": Attack(Find(args), args); break;
                 case "kill":
                     Character foe = Find(args);
-                    for (int i = 0; i < 1000 && !foe.IsDead(); i++) Attack(foe, args);
+                    for (int i = 0; i < 1000 && !foe.IsDead() && Attack(foe, args); i++) { }
                     break;
                 case "block":
                     Character striker = Find(args);
@@ -226,20 +226,22 @@ namespace OdinsWeaponMemories.Example
             return _alive[args[0]] = creature;
         }
 
-        private void Attack(Character foe, string[] args)
+        /// <summary>One attack; false when it cannot land.</summary>
+        private bool Attack(Character foe, string[] args)
         {
             if (!Player.StartAttack(foe, false))
             {
                 Console.WriteLine("You have nothing to attack with.");
-                return;
+                return false;
             }
             if (args.Contains("miss"))
             {
                 Console.WriteLine($"You miss the {Word(foe)}.");
-                return;
+                return false;
             }
             foe.Damage(Swing());
             Console.WriteLine(foe.IsDead() ? $"The {Word(foe)} dies." : $"You hit the {Word(foe)} ({foe.GetHealth():0}/{foe.GetMaxHealth():0}).");
+            return true;
         }
 
         /// <summary>A blow of the player's current weapon.</summary>
