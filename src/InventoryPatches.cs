@@ -46,8 +46,10 @@ namespace OdinsWeaponMemories
                     after = close + 1;
                 }
             }
-            // Leading spaces of the rest are trimmed so the spacing does not double.
-            __result = title + mark + __result.Substring(after).TrimStart(' ');
+            // Leading spaces of the rest become one so the spacing does not double, and a stack
+            // count after the name stays apart from it.
+            string rest = __result.Substring(after);
+            __result = title + mark + (rest.StartsWith(" ") ? " " : "") + rest.TrimStart(' ');
         }
     }
 
