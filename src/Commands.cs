@@ -84,7 +84,7 @@ namespace OdinsWeaponMemories
                 Patches info = Harmony.GetPatchInfo(original);
                 // Our own Harmony id is filtered out, so only foreign owners of each patch are
                 // listed.
-                List<string> others = info?.Owners.Where(o => o != "talvira.valheim.odinsweaponmemories").ToList();
+                List<string> others = info?.Owners.Where(o => o != Plugin.Guid).ToList();
                 if (others != null && others.Count > 0)
                     lines.Add($"Also patched by other mods: {original.DeclaringType.Name}.{original.Name} <- " +
                               string.Join(", ", others));
