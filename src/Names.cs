@@ -1,5 +1,3 @@
-using HarmonyLib;
-
 namespace OdinsWeaponMemories
 {
     // What a remembered weapon is called today, in the configured name style. The name is only
